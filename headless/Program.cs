@@ -31,9 +31,7 @@ namespace Headless
                 Constant.serverUri = serverUri;
             // App fixes its database path before CopyDatabase runs, so the folder must exist first.
             Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
-            var app = new App();
-            PhonePlatform.Run(app);
-            return app;
+            return PhonePlatform.Run(() => new App());
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using ClashRoyaleToolkit;
 using ClashRoyaleToolkit.Models;
 using ClashRoyaleToolkit.Views;
+using Headless.Platform;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Forms;
 using Xunit;
@@ -69,26 +70,38 @@ namespace Tests
 
         static int Count(string text) => (Output.Length - Output.Replace(text, "").Length) / text.Length;
 
+        /// <summary>A user's tap: run on the app's main thread.</summary>
+        public static void Tap(Action action) => PhonePlatform.Send(action);
+
         public static MainPage Main => (MainPage)Application.Current.MainPage;
 
         public static T Tab<T>(int index) where T : Page => (T)((NavigationPage)Main.Children[index]).CurrentPage;
 
         public static AccountPage Accounts => Tab<AccountPage>(0);
 
-        /// <summary>Adds an account as a user does, through the Add page.</summary>
+        /// <summary>Adds an account as a user does, through the Add page; with expect, waits for that alert instead.</summary>
         public static void AddAccount(string tag, string expect = null)
         {
-            ((IMenuItemController)Accounts.ToolbarItems.Single(t => t.Text == "Add")).Activate();
-            WaitUntil(() => Application.Current.MainPage.Navigation.ModalStack.Count == 1);
-            var add = (AccountAddPage)((NavigationPage)Application.Current.MainPage.Navigation.ModalStack[0]).CurrentPage;
-            add.FindByName<Entry>("playerTag").Text = tag;
-            if (expect != null)
-                Expect(expect, () => ((IButtonController)add.FindByName<Button>("btnSave")).SendClicked());
-            else
+            Tap(() => ((IMenuItemController)Accounts.ToolbarItems.Single(t => t.Text == "Add")).Activate());
+            WaitUntil(() => Main.Navigation.ModalStack.Count == 1);
+            if (expect == null)
             {
-                ((IButtonController)add.FindByName<Button>("btnSave")).SendClicked();
-                WaitUntil(() => Application.Current.MainPage.Navigation.ModalStack.Count == 0);
+                Save(tag);
+                WaitUntil(() => Main.Navigation.ModalStack.Count == 0);
             }
+            else
+                Expect(expect, () => Save(tag));
+        }
+
+        /// <summary>Types a tag on the open Add page and taps Save.</summary>
+        public static void Save(string tag)
+        {
+            var add = (AccountAddPage)((NavigationPage)Main.Navigation.ModalStack[0]).CurrentPage;
+            Tap(() =>
+            {
+                add.FindByName<Entry>("playerTag").Text = tag;
+                ((IButtonController)add.FindByName<Button>("btnSave")).SendClicked();
+            });
         }
     }
 }

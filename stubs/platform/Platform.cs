@@ -1,9 +1,9 @@
 // Stand-in for the phone platform under Xamarin.Forms (the Android head's renderers and services),
-// which can't run here. It draws nothing: showing a page marks it and its child pages as on screen
-// and prints one line for each, alerts are printed and answered, and the app's start, sleep and
-// resume are sent from here.
+// which can't run here. It draws nothing: it runs the app on a main thread of its own, as a phone
+// does, showing a page marks it and its child pages as on screen and prints one line for each,
+// alerts are printed and answered, and the app's start, sleep and resume are sent from here.
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -23,14 +23,14 @@ namespace Headless.Platform
         /// <summary>The answer given to a two-button alert.</summary>
         public static bool AlertAnswer { get; set; } = true;
 
-        static bool initialised;
+        static MainLoop mainLoop;
 
         public static void Init()
         {
-            if (initialised)
+            if (mainLoop != null)
                 return;
-            initialised = true;
-            Device.PlatformServices = new PlatformServices();
+            mainLoop = new MainLoop();
+            Device.PlatformServices = new PlatformServices(mainLoop);
             Device.Info = new Info();
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             MessagingCenter.Subscribe<Page, AlertArguments>(typeof(PhonePlatform), Page.AlertSignalName, (page, alert) =>
@@ -41,17 +41,26 @@ namespace Headless.Platform
             });
         }
 
-        /// <summary>Shows the app's main page, and each modal it pushes, then starts the app.</summary>
-        public static void Run(Application app)
+        /// <summary>Runs an action on the main thread, as the platform runs a user's tap, and waits for it.</summary>
+        public static void Send(Action action) => mainLoop.Send(_ => action(), null);
+
+        /// <summary>Creates the app on the main thread, shows its main page and each modal it pushes, and starts it.</summary>
+        public static T Run<T>(Func<T> create) where T : Application
         {
-            app.ModalPushed += (sender, e) => Show(e.Modal);
-            Show(app.MainPage);
-            app.SendStart();
+            T app = null;
+            Send(() =>
+            {
+                app = create();
+                app.ModalPushed += (sender, e) => Show(e.Modal);
+                Show(app.MainPage);
+                app.SendStart();
+            });
+            return app;
         }
 
-        public static void Sleep(Application app) => app.SendSleep();
+        public static void Sleep(Application app) => Send(app.SendSleep);
 
-        public static void Resume(Application app) => app.SendResume();
+        public static void Resume(Application app) => Send(app.SendResume);
 
         static void Show(Page page)
         {
@@ -68,15 +77,53 @@ namespace Headless.Platform
         }
     }
 
+    class MainLoop : SynchronizationContext
+    {
+        readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
+        public readonly Thread Thread;
+
+        public MainLoop()
+        {
+            Thread = new Thread(() =>
+            {
+                SetSynchronizationContext(this);
+                foreach (var (callback, state) in queue.GetConsumingEnumerable())
+                    callback(state);
+            }) { IsBackground = true, Name = "main" };
+            Thread.Start();
+        }
+
+        public override void Post(SendOrPostCallback callback, object state) => queue.Add((callback, state));
+
+        public override void Send(SendOrPostCallback callback, object state)
+        {
+            if (Thread.CurrentThread == Thread)
+            {
+                callback(state);
+                return;
+            }
+            Exception error = null;
+            using var done = new ManualResetEventSlim();
+            Post(_ => { try { callback(state); } catch (Exception e) { error = e; } finally { done.Set(); } }, null);
+            done.Wait();
+            if (error != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(error);
+        }
+    }
+
     class PlatformServices : IPlatformServices
     {
-        public bool IsInvokeRequired => false;
+        readonly MainLoop mainLoop;
+
+        public PlatformServices(MainLoop mainLoop) => this.mainLoop = mainLoop;
+
+        public bool IsInvokeRequired => Thread.CurrentThread != mainLoop.Thread;
 
         public string RuntimePlatform => Device.Android;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Unspecified;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action) => mainLoop.Post(_ => action(), null);
 
         public Ticker CreateTicker() => new PlainTicker();
 
@@ -109,17 +156,20 @@ namespace Headless.Platform
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ => { if (!callback()) timer.Dispose(); }, null, interval, interval);
+            timer = new Timer(_ => mainLoop.Post(__ => { if (!callback()) timer.Dispose(); }, null), null, interval, interval);
         }
     }
 
+    /// <summary>Nothing is drawn, so animations are not played.</summary>
     class PlainTicker : Ticker
     {
-        Timer timer;
+        protected override void EnableTimer()
+        {
+        }
 
-        protected override void EnableTimer() => timer = new Timer(_ => SendSignals(), null, 16, 16);
-
-        protected override void DisableTimer() => timer?.Dispose();
+        protected override void DisableTimer()
+        {
+        }
     }
 
     class Info : DeviceInfo
