@@ -79,6 +79,18 @@ namespace Tests
 
         public static AccountPage Accounts => Tab<AccountPage>(0);
 
+        /// <summary>The texts of every label under an element, in order.</summary>
+        public static string[] Texts(Element element) => ((IElementController)element).LogicalChildren
+            .SelectMany(child => child is Label label ? new[] { label.Text } : Texts(child)).ToArray();
+
+        /// <summary>What a list shows for an item: its template filled from the item.</summary>
+        public static T Show<T>(DataTemplate template, object item) where T : BindableObject
+        {
+            var content = (T)template.CreateContent();
+            content.BindingContext = item;
+            return content;
+        }
+
         /// <summary>Adds an account as a user does, through the Add page; with expect, waits for that alert instead.</summary>
         public static void AddAccount(string tag, string expect = null)
         {
