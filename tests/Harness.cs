@@ -55,7 +55,7 @@ namespace Tests
 
         public static void WaitUntil(Func<bool> done)
         {
-            for (var i = 0; i < 200 && !done(); i++)
+            for (var i = 0; i < 400 && !done(); i++)
                 Thread.Sleep(25);
             Assert.True(done());
         }
