@@ -36,35 +36,27 @@ namespace Server
                 var player = players.FirstOrDefault(p => (string)p["tag"] == tag);
                 if (player == null)
                     continue;
-                var answer = new JsonObject
-                {
-                    ["tag"] = tag,
-                    ["name"] = player["name"]?.DeepClone(),
-                    ["role"] = player["role"]?.DeepClone(),
-                    ["trophies"] = player["trophies"]?.DeepClone(),
-                    ["clan_tag"] = player["clan_tag"]?.DeepClone(),
-                    ["cards"] = player["cards"]?.DeepClone() ?? new JsonArray(),
-                    ["chests"] = player["chests"]?.DeepClone() ?? new JsonArray()
-                };
+                var answer = Pick(player, "tag", "name", "role", "trophies", "clan_tag");
+                answer["cards"] = player["cards"]?.DeepClone() ?? new JsonArray();
+                answer["chests"] = player["chests"]?.DeepClone() ?? new JsonArray();
                 var clan = data["clans"].AsArray().FirstOrDefault(c => (string)c["tag"] == (string)player["clan_tag"]);
                 if (clan != null)
-                    answer["clan"] = new JsonObject
-                    {
-                        ["tag"] = clan["tag"].DeepClone(),
-                        ["name"] = clan["name"].DeepClone(),
-                        ["memberList"] = new JsonArray(players.Where(m => (string)m["clan_tag"] == (string)clan["tag"]).Select(m => (JsonNode)new JsonObject
-                        {
-                            ["tag"] = m["tag"].DeepClone(),
-                            ["name"] = m["name"]?.DeepClone(),
-                            ["role"] = m["role"]?.DeepClone(),
-                            ["trophies"] = m["trophies"]?.DeepClone(),
-                            ["donations"] = m["donations"]?.DeepClone(),
-                            ["donationsReceived"] = m["donationsReceived"]?.DeepClone()
-                        }).ToArray())
-                    };
+                {
+                    answer["clan"] = Pick(clan, "tag", "name");
+                    answer["clan"]["memberList"] = new JsonArray(players.Where(m => (string)m["clan_tag"] == (string)clan["tag"])
+                        .Select(m => (JsonNode)Pick(m, "tag", "name", "role", "trophies", "donations", "donationsReceived")).ToArray());
+                }
                 result.Add(answer);
             }
             return result;
+        }
+
+        static JsonObject Pick(JsonNode node, params string[] names)
+        {
+            var picked = new JsonObject();
+            foreach (var name in names)
+                picked[name] = node[name]?.DeepClone();
+            return picked;
         }
     }
 }
