@@ -2,12 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using ClashRoyaleToolkit;
 using ClashRoyaleToolkit.Models;
 using ClashRoyaleToolkit.Views;
 using Headless.Platform;
-using Microsoft.AspNetCore.Builder;
 using Xamarin.Forms;
 using Xunit;
 
@@ -32,8 +30,8 @@ namespace Tests
         {
             if (serverUri != null)
                 return serverUri;
+            // Launch copies the data file afresh each time.
             DataFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "players.json");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "players.json"), DataFile);
             var server = Server.ToolkitServer.Build(new[] { "--urls", "http://127.0.0.1:0", "--data", DataFile });
             server.StartAsync().Wait();
             var writer = TextWriter.Synchronized(output);

@@ -15,7 +15,9 @@ namespace Tests
 
         static CollectionView CardList => Cards.FindByName<CollectionView>("listCard");
 
-        static string[] CardNames => ((IEnumerable<PlayerCard>)CardList.ItemsSource).Select(c => c.name).ToArray();
+        static IEnumerable<PlayerCard> CardItems => (IEnumerable<PlayerCard>)CardList.ItemsSource;
+
+        static string[] CardNames => CardItems.Select(c => c.name).ToArray();
 
         static void LaunchWithAyla()
         {
@@ -33,9 +35,9 @@ namespace Tests
             Assert.Equal(Constant.LastUpdate, texts[0]);
             Assert.StartsWith("Last Update: 1", texts[0]);
             Assert.Contains("Found 7/97", texts);
-            var knight = ((IEnumerable<PlayerCard>)CardList.ItemsSource).Single(c => c.name == "Knight");
+            var knight = CardItems.Single(c => c.name == "Knight");
             Assert.Equal(new[] { "Level 11", "1200/2000" }, Texts(Show<Grid>(CardList.ItemTemplate, knight)));
-            var pekka = ((IEnumerable<PlayerCard>)CardList.ItemsSource).Single(c => c.name == "P.E.K.K.A");
+            var pekka = CardItems.Single(c => c.name == "P.E.K.K.A");
             Assert.Equal(new[] { "Level 10", "8/50" }, Texts(Show<Grid>(CardList.ItemTemplate, pekka)));
         }
 
@@ -63,7 +65,7 @@ namespace Tests
         public void SelectingACardOpensItsDetailFilledFromTheCard()
         {
             LaunchWithAyla();
-            var knight = ((IEnumerable<PlayerCard>)CardList.ItemsSource).Single(c => c.name == "Knight");
+            var knight = CardItems.Single(c => c.name == "Knight");
             Tap(() => CardList.SelectedItem = knight);
             var detail = Assert.IsType<CardDetailPage>(Main.Navigation.ModalStack.Single());
             Assert.Null(CardList.SelectedItem);
