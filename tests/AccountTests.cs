@@ -77,6 +77,30 @@ namespace Tests
         }
 
         [Fact]
+        public void RefreshAndSaveKeepFollowedAccountsThatSwitchClans()
+        {
+            var home = Directory.CreateTempSubdirectory().FullName;
+            Launch(home);
+            AddAccount("#2Y0L8CQJ");
+            AddAccount("#8QU9YR2P");
+            AddAccount("#P0LYJC8C");
+            var data = File.ReadAllText(DataFile);
+            // Bram leaves Purple Knights for Night Owls, and Esme goes the other way.
+            File.WriteAllText(DataFile, data.Replace("140, \"clan_tag\": \"#9LQ2PU\"", "140, \"clan_tag\": \"#2RUC8G9\"")
+                .Replace("480, \"clan_tag\": \"#2RUC8G9\"", "480, \"clan_tag\": \"#9LQ2PU\""));
+            Tap(((IMenuItemController)Accounts.ToolbarItems.Single(t => t.Text == "Refresh")).Activate);
+            WaitUntil(() => string.Join(", ", Rows.Select(p => p.name + " " + p.clan?.name))
+                == "Esme Purple Knights, Ayla Purple Knights, Bram Night Owls");
+
+            // Back as they were, the stored clans are stale again when Ayla is saved once more.
+            File.WriteAllText(DataFile, data);
+            AddAccount("#2Y0L8CQJ");
+            Launch(home);
+            WaitUntil(() => Rows.Length == 3);
+            Assert.Equal(new[] { "Esme", "Ayla", "Bram" }, Rows.Select(p => p.name));
+        }
+
+        [Fact]
         public async Task RemoveAsksFirstAndMakesTheNextAccountActive()
         {
             Launch();

@@ -165,9 +165,9 @@ namespace ClashRoyaleToolkit.ViewModels
                                 List<string> newMember = item.clan.memberList.Select(m => m.tag).ToList();
                                 // Clan members are all rows sharing this clan tag, and followed
                                 // accounts are among them. A followed account missing from the
-                                // server's member list is deleted here too.
+                                // server's member list is kept; its own sync moves it to its clan.
                                 List<Player> curMemberList = await db.Table<Player>().Where(p => p.clan_tag == curPlayer.clan_tag).ToListAsync();
-                                var delMembers = curMemberList.Where(m => !newMember.Contains(m.tag)).ToList();
+                                var delMembers = curMemberList.Where(m => !newMember.Contains(m.tag) && !m.is_current).ToList();
                                 if (delMembers.Count > 0)
                                     foreach (var del in delMembers)
                                         await db.Table<Player>().DeleteAsync(d => d.tag == del.tag);
@@ -181,11 +181,13 @@ namespace ClashRoyaleToolkit.ViewModels
                                     var curMember = curMemberList.Where(m => m.tag == member.tag).FirstOrDefault();
                                     if (curMember == null)
                                     {
-                                        // The new row is inserted first and then filled by the
-                                        // shared update below, so new and existing members get the
-                                        // same fields.
-                                        curMember = new Player() { tag = member.tag, clan_tag = curPlayer.clan_tag };
-                                        await db.InsertAsync(curMember);
+                                        // A member stored under another clan keeps its row and
+                                        // moves to this clan; a new one is inserted first. Both are
+                                        // then filled by the shared update below, so new and
+                                        // existing members get the same fields.
+                                        curMember = await db.Table<Player>().FirstOrDefaultAsync(m => m.tag == member.tag) ?? new Player() { tag = member.tag };
+                                        curMember.clan_tag = curPlayer.clan_tag;
+                                        await db.InsertOrReplaceAsync(curMember);
                                     }
                                     curMember.name = member.name;
                                     curMember.role = member.role;

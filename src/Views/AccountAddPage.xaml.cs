@@ -95,12 +95,13 @@ namespace ClashRoyaleToolkit.Views
                             var newMember = item.clan.memberList.Select(m => m.tag).ToList();
                             var curMemberList = await db.Table<Player>().Where(p => p.clan_tag == clanTag).ToListAsync();
                             // Stored players under this clan tag who are missing from the fetched
-                            // member list are deleted, and the current player among them if not
-                            // listed.
-                            var remMemberList = curMemberList.Where(m => !newMember.Contains(m.tag)).ToList();
+                            // member list are deleted, except followed accounts, which their own
+                            // save or refresh moves to their clan.
+                            var remMemberList = curMemberList.Where(m => !newMember.Contains(m.tag) && !m.is_current).ToList();
                             if (remMemberList.Count > 0)
                             {
-                                remMemberList.ForEach(d => db.DeleteAsync(d));
+                                foreach (var d in remMemberList)
+                                    await db.DeleteAsync(d);
                             }
 
                             foreach (var member in item.clan.memberList)
@@ -110,11 +111,13 @@ namespace ClashRoyaleToolkit.Views
                                 var curMember = curMemberList.Where(m => m.tag == member.tag).FirstOrDefault();
                                 if (curMember == null)
                                 {
-                                    curMember = new Player()
+                                    // A member stored under another clan keeps its row and moves
+                                    // to this clan.
+                                    curMember = await db.Table<Player>().FirstOrDefaultAsync(m => m.tag == member.tag) ?? new Player()
                                     {
                                         tag = member.tag,
-                                        clan_tag = clanTag,
                                     };
+                                    curMember.clan_tag = clanTag;
                                     await db.InsertOrReplaceAsync(curMember);
                                 }
                                 curMember.name = member.name;
