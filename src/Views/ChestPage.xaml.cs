@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ClashRoyaleToolkit.Models;
 using ClashRoyaleToolkit.ViewModels;
+using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -45,8 +47,8 @@ namespace ClashRoyaleToolkit.Views
             if (String.IsNullOrEmpty(tag))
                 return;
 
-            // IsBusy is cleared only after the request completes; if GetAsync throws, it stays
-            // true.
+            // IsBusy is cleared after the request completes; if GetAsync throws, the click handler
+            // clears it.
             viewModel.IsBusy = true;
 
             var client = new HttpClient();
@@ -67,7 +69,20 @@ namespace ClashRoyaleToolkit.Views
 
         async void Button_Clicked(object sender, EventArgs e)
         {
-            await getChest();
+            try
+            {
+                await getChest();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", Constant.GetMessage(ex), "Ok");
+                var properties = new Dictionary<string, string> { { "GetChest", Constant.GetMessage(ex) } };
+                Crashes.TrackError(ex, properties);
+            }
+            finally
+            {
+                viewModel.IsBusy = false;
+            }
         }
 
         void bp_Appearing(object sender, EventArgs e)
