@@ -49,7 +49,7 @@ namespace Tests
             var expected = new[]
             {
                 ("By Level", "Balloon Knight Valkyrie Giant P.E.K.K.A Princess Archers"),
-                ("By Arena", "Archers Balloon Giant Knight P.E.K.K.A Princess Valkyrie"),
+                ("By Name", "Archers Balloon Giant Knight P.E.K.K.A Princess Valkyrie"),
                 ("By Elixir", "Archers Knight Princess Valkyrie Balloon Giant P.E.K.K.A"),
                 ("By Rarity", "Archers Knight Balloon P.E.K.K.A Princess Valkyrie Giant"),
                 ("By Rarity Descending", "Valkyrie Giant Princess Balloon P.E.K.K.A Archers Knight"),

@@ -59,9 +59,9 @@ namespace ClashRoyaleToolkit.Views
                         p.cards = p.cards.OrderBy(card => card.name).ToList();
                         viewModel.player = p;
                         viewModel.card_found = ""; //no search
-                        btnSort.Text = "By Arena";
+                        btnSort.Text = "By Name";
                         break;
-                    case "By Arena":
+                    case "By Name":
                         p.cards = p.cards.OrderBy(card => card.elixir).ToList();
                         viewModel.player = p;
                         viewModel.card_found = ""; //no search
