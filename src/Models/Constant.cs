@@ -189,8 +189,8 @@ namespace ClashRoyaleToolkit.Models
 			var flag = true;
 
 			//add level to max Level (to know the max level of the card)
-			var cm = getCardLevelMax(name);
-			while (flag && temp_level < cm)
+			var max_level = getCardLevelMax(name);
+			while (flag && temp_level < max_level)
 			{
 				var required = getUpgradeInfo(name, temp_level);
 				if (qty - required >= 0)
@@ -222,31 +222,31 @@ namespace ClashRoyaleToolkit.Models
 				return 0;
 
 			var rarity = card.rarity.ToLower();
-			int cost = 0;
+			int max_level = 0;
 			if (rarity == "common")
 			{
-				cost = 13;
+				max_level = 13;
 			}
 			else if (rarity == "rare")
 			{
-				cost = 11;
+				max_level = 11;
 			}
 			else if (rarity == "epic")
 			{
-				cost = 8;
+				max_level = 8;
 			}
 			else if (rarity == "legendary")
 			{
-				cost = 5;
+				max_level = 5;
 			}
 
-			return cost;
+			return max_level;
 		}
 
 		public static string getCardRequest(string name, int qtyNeeded, int level)
 		{
-			var cost_for_level = getCardLevelMax(name);
-			if (qtyNeeded == 0 && level == cost_for_level)
+			var max_level = getCardLevelMax(name);
+			if (qtyNeeded == 0 && level == max_level)
 			{
 				return "Maxed";
 			}
@@ -259,18 +259,18 @@ namespace ClashRoyaleToolkit.Models
 
 			string result = "";
 			var request = 0;
-			var use_yesterday = 0;
+			var cards_per_request = 0;
 			if (rarity == "common")
 			{
-				use_yesterday = 40;
+				cards_per_request = 40;
 			}
 			else if (rarity == "rare")
 			{
-				use_yesterday = 4;
+				cards_per_request = 4;
 			}
 			else if (rarity == "epic")
 			{
-				use_yesterday = 4;
+				cards_per_request = 4;
 			}
 
 			//find request
@@ -278,7 +278,7 @@ namespace ClashRoyaleToolkit.Models
 			while (qty > 0)
 			{
 				request++;
-				qty -= use_yesterday;
+				qty -= cards_per_request;
 			}
 
 			if (rarity == "common" || rarity == "rare")
