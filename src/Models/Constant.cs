@@ -34,9 +34,8 @@ namespace ClashRoyaleToolkit.Models
 			get
 			{
 				string lastUpdateDefault = new DateTime(2000, 1, 1).ToString();
-				var date = lastUpdateDefault;
-				date = Preferences.Get("LastUpdate", lastUpdateDefault, "CRT");
-				var lastUpdate = date == lastUpdateDefault ? "" : date.ToString();
+				var date = Preferences.Get("LastUpdate", lastUpdateDefault, "CRT");
+				var lastUpdate = date == lastUpdateDefault ? "" : date;
 				return $"Last Update: {lastUpdate}";
 			}
 
@@ -81,12 +80,6 @@ namespace ClashRoyaleToolkit.Models
 		{
 			var card = availableCard.Where(c => c.name == name).FirstOrDefault();
 
-			List<int> upgradeCardMap = new List<int>()
-			{
-				1, 2, 4, 10, 20, 50, 100, 200, 400, 800
-				, 1000, 2000, 5000
-			};
-
 			if (card == null)
 				return 0;
 
@@ -98,7 +91,7 @@ namespace ClashRoyaleToolkit.Models
 				)
 				return 0;
 
-			return (upgradeCardMap[level]);
+			return upgradeQtyList[level];
 		}
 
 		public static int getUpgradeCost(string name, int level)
