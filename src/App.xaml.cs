@@ -56,7 +56,7 @@ namespace ClashRoyaleToolkit
                 var db = Database;
                 Constant.availableCard = await db.Table<Card>().ToListAsync();
 
-                var cardContent = Constant.availableCard.Where(c => c.id == 26000067)?.FirstOrDefault();
+                var cardContent = Constant.availableCard.Where(c => c.id == 26000067).FirstOrDefault();
                 if(cardContent == null)
                 {
                     cardContent = new Card
@@ -74,7 +74,7 @@ namespace ClashRoyaleToolkit
                     await db.InsertAsync(cardContent);
                     Constant.availableCard.Add(cardContent);
                 }
-                cardContent = Constant.availableCard.Where(c => c.id == 26000068)?.FirstOrDefault();
+                cardContent = Constant.availableCard.Where(c => c.id == 26000068).FirstOrDefault();
                 if(cardContent == null)
                 {
                     cardContent = new Card
@@ -91,7 +91,7 @@ namespace ClashRoyaleToolkit
                     Constant.availableCard.Add(cardContent);
                 }
 
-                cardContent = Constant.availableCard.Where(c => c.id == 26000064)?.FirstOrDefault();
+                cardContent = Constant.availableCard.Where(c => c.id == 26000064).FirstOrDefault();
                 if(cardContent == null)
                 {
                     cardContent = new Card

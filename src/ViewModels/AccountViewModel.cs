@@ -222,9 +222,7 @@ namespace ClashRoyaleToolkit.ViewModels
                             // A player's chest cycle is stored as a fixed run of 14 rows, created
                             // once on the first sync and then overwritten in place on every later
                             // sync.
-                            var tmpLength = curChests.Count;
-
-                            if (tmpLength == 0)
+                            if (curChests.Count == 0)
                             {
                                 // The placeholder rows start with a null index; every later sync
                                 // then sets index from the server or to -1.

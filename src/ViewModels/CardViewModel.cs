@@ -102,8 +102,7 @@ namespace ClashRoyaleToolkit.ViewModels
 				if(FirstPlayer != null)
 				{
 					var list = await db.Table<PlayerCard>().Where(p => p.tag == FirstPlayer.tag).ToListAsync();
-					FirstPlayer.cards = list;
-					FirstPlayer.cards = FirstPlayer.cards.OrderByDescending(p => p.levelDisplayInt).ToList();
+					FirstPlayer.cards = list.OrderByDescending(p => p.levelDisplayInt).ToList();
 					player = FirstPlayer;
 					card_found = "";
 					Title = player.name + "'s Card Upgrade Calculator";
@@ -137,8 +136,7 @@ namespace ClashRoyaleToolkit.ViewModels
 				var db = App.Database;
 
 				var list = await db.Table<PlayerCard>().Where(c => c.tag == ac.tag).ToListAsync();
-				ac.cards = list;
-				ac.cards = ac.cards.OrderByDescending(p => p.levelDisplayInt).ToList();
+				ac.cards = list.OrderByDescending(p => p.levelDisplayInt).ToList();
 				player = ac;
 				Title = player.name + "'s Card Upgrade Calculator";
 				LastUpdate = "";

@@ -38,8 +38,7 @@ namespace ClashRoyaleToolkit.Views
                     return;
 
                 var p = viewModel.player;
-                var t = btnSort.Text;
-                switch (t)
+                switch (btnSort.Text)
                 {
                     case "By Rarity":
                         p.cards = p.cards.OrderByDescending(card => card.rarity).ToList();
