@@ -36,10 +36,10 @@ namespace ClashRoyaleToolkit.Views
                 // out before the tab switch; the sender string and "ChangeAccount" key must match
                 // their subscribers.
                 MessagingCenter.Send<string, Player>("AccountPage", "ChangeAccount", e.Item as Player);
-                var currentPage = (Application.Current.MainPage as TabbedPage);
+                var mainPage = Application.Current.MainPage as TabbedPage;
                 // Assumes the main page is a TabbedPage with the profile tab at index 2;
                 // reordering tabs breaks this.
-                currentPage.CurrentPage = currentPage.Children[2];
+                mainPage.CurrentPage = mainPage.Children[2];
             }
             catch (Exception ex)
             {

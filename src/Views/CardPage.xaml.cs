@@ -93,8 +93,8 @@ namespace ClashRoyaleToolkit.Views
                 if (e.CurrentSelection.Count > 0)
                 {
                     // A selected item that is not a PlayerCard reaches the popup as null.
-                    CardDetailPage cart = new CardDetailPage(e.CurrentSelection[0] as PlayerCard);
-                    await PopupNavigation.Instance.PushAsync(cart);
+                    CardDetailPage cardDetailPage = new CardDetailPage(e.CurrentSelection[0] as PlayerCard);
+                    await PopupNavigation.Instance.PushAsync(cardDetailPage);
                     // Clearing the selection after the popup opens lets the same card be tapped
                     // again.
                     listCard.SelectedItem = null;
