@@ -277,20 +277,20 @@ namespace ClashRoyaleToolkit.ViewModels
                 IsBusy = false;
             }
         }
-        async void ExecuteRemovePlayerCommand(string p)
+        async void ExecuteRemovePlayerCommand(string tag)
         {
             try
             {
                 var result = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Remove", "Are you sure?", "Yes", "Cancel");
                 if (result)
                 {
-                    var player = Players.Where(l => l.tag == p).FirstOrDefault();
+                    var player = Players.Where(l => l.tag == tag).FirstOrDefault();
                     if (player != null)
                     {
                         var db = App.Database;
                         // Only the player row is deleted; its card, chest and clan rows stay in
                         // the database.
-                        var curPlayer = await db.Table<Player>().Where(l => l.tag == p).FirstOrDefaultAsync();
+                        var curPlayer = await db.Table<Player>().Where(l => l.tag == tag).FirstOrDefaultAsync();
                         if (curPlayer != null)
                             await db.DeleteAsync(curPlayer);
 
